@@ -27,15 +27,15 @@ namespace Bralavia.Buckets.Application.Controllers
 
             // The logger handed in is registered as an instance, so every resolved service shares
             // that same logger.
-            builder.Register<ILogger>(logger).As<ILogger>();
-            builder.Register<CommonExtended.ExtendedLogger>().As<IExtendedLogger>();
-            builder.Register<DataSetConverter>().As<IDataSetConverter>();
-            builder.Register<ResponseManager>().As<IResponseManager>();
+            builder.RegisterInstance(logger).As<ILogger>();
+            builder.RegisterType<CommonExtended.ExtendedLogger>().As<IExtendedLogger>();
+            builder.RegisterType<DataSetConverter>().As<IDataSetConverter>();
+            builder.RegisterType<ResponseManager>().As<IResponseManager>();
 
-            builder.Register<BucketsDao>().As<IBucketsDao>();
-            builder.Register<BusinessLayer.Buckets.BucketsBusinessLogic>().As<IBucketsBusinessLogic>();
+            builder.RegisterType<BucketsDao>().As<IBucketsDao>();
+            builder.RegisterType<BusinessLayer.Buckets.BucketsBusinessLogic>().As<IBucketsBusinessLogic>();
 
-            builder.Register<BucketsMapper>().As<IBucketsMapper>();
+            builder.RegisterType<BucketsMapper>().As<IBucketsMapper>();
 
             _container = builder.Build();
         }

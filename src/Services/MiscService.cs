@@ -1,4 +1,4 @@
-using WSI.Common;
+using WELVOLIA.Common;
 using Bralavia.Buckets.Application.Services.Interfaces;
 
 namespace Bralavia.Buckets.Application.Services;

@@ -1204,7 +1204,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(GetBucketsId)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(GetBucketsId)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1235,7 +1235,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 foreach (var bucket in result)
                 {
-                    bucket.Name = GetBucketNameByType(bucket.BucketId);
+                    bucket.Name = GetBucketNameByType((BucketType)bucket.BucketId);
                     bucket.StrValue = SetCurrencyValue(bucket.Value, bucket.BucketType);
                 }
 
@@ -1500,7 +1500,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1527,7 +1527,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1555,7 +1555,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1584,7 +1584,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreateAccountMovements)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1613,7 +1613,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreateCashierMovements)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreateCashierMovements)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1694,7 +1694,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(ComputeWonBuckets)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(ComputeWonBuckets)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1755,7 +1755,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(ComputeWonBuckets)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(ComputeWonBuckets)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1787,7 +1787,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(ComputeWonBuckets)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(ComputeWonBuckets)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -1951,7 +1951,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreateMovements)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreateMovements)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -2056,7 +2056,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreateMovements)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreateMovements)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -2135,7 +2135,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(UpdateCustomerBucket)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(UpdateCustomerBucket)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -2171,7 +2171,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(UpdateCustomerBucket)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(UpdateCustomerBucket)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -2231,7 +2231,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(GetBucketMultiplier)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(GetBucketMultiplier)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -2318,7 +2318,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(BatchUpdateBuckets)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(BatchUpdateBuckets)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -2356,7 +2356,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CreatePaymentWithPoints)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CreatePaymentWithPoints)}(). Null parameter 'request'");
                 }
 
                 #endregion
@@ -2461,7 +2461,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 if (request == null)
                 {
-                    throw new Exception($"{nameof(BucketsFormBusinessLogic)}.{nameof(CancelPaymentWithPoints)}(). Null parameter 'request'");
+                    throw new Exception($"{nameof(BucketsBusinessLogic)}.{nameof(CancelPaymentWithPoints)}(). Null parameter 'request'");
                 }
 
                 #endregion

@@ -1,5 +1,5 @@
 using Bralavia.Buckets.Application.Services;
-using WSI.Common;
+using WELVOLIA.Common;
 
 namespace Bralavia.Buckets.Application.BusinessLayer.Dtos
 {

@@ -6,7 +6,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets.Interfaces
     using Constants.Legacy.Buckets;
     using Dtos;
     using Bralavia.Buckets.Application.BusinessLayer.Dtos;
-    using WSI.Common;
+    using WELVOLIA.Common;
 
     /// <summary>
     /// Buckets BusinessLogic.

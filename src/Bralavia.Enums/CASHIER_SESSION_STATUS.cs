@@ -1,0 +1,6 @@
+namespace Bralavia.Enums
+{
+    public enum CASHIER_SESSION_STATUS
+    {
+    }
+}

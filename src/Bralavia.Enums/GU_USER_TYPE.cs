@@ -1,0 +1,6 @@
+namespace Bralavia.Enums
+{
+    public enum GU_USER_TYPE
+    {
+    }
+}
