@@ -1017,7 +1017,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                 }
 
                 // Current amount granted today is greater or equal than the limit by day
-                if (responseCurrentAmountSummary.DataOut.AmountGrantedDay >= bucketProfile.LimitByDay)
+                if (bucketProfile.LimitByDay > 0 && responseCurrentAmountSummary.DataOut.AmountGrantedDay >= bucketProfile.LimitByDay)
                 {
                     result.Message = Resource.String("STR_BUCKET_LIMIT_EXCEEDED_DAY");
                     result.IsBucketLimitExceeded = true;
@@ -1027,7 +1027,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                 }
 
                 // Current amount granted by player is greater or equal than the limit by player
-                if (responseCurrentAmountSummary.DataOut.AmountGrantedPlayer >= bucketProfile.LimitByPlayer)
+                if (bucketProfile.LimitByPlayer > 0 && responseCurrentAmountSummary.DataOut.AmountGrantedPlayer >= bucketProfile.LimitByPlayer)
                 {
                     result.Message = Resource.String("STR_BUCKET_LIMIT_EXCEEDED_PLAYER");
                     result.IsBucketLimitExceeded = true;

@@ -392,10 +392,9 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
                 GetCurrentAmountGrantedResponse currentAmountGranted = new GetCurrentAmountGrantedResponse();
                 using (var sql_reader = command.ExecuteReader())
                 {
-                    // Only the first result row is read. The day total therefore holds one group's
-                    // sum. The player total grows only when that group belongs to
-                    // request.AccountId.
-                    if (sql_reader.Read())
+                    // Every group counts toward the day total; the player total only takes the
+                    // groups that belong to request.AccountId.
+                    while (sql_reader.Read())
                     {
                         if (sql_reader["BU_AMOUNT"] != DBNull.Value && sql_reader["BU_ACCOUNT_ID"] != DBNull.Value)
                         {
