@@ -97,6 +97,36 @@ namespace Bralavia.Buckets.Application.Tests
             Assert.Equal(0m, (decimal)Logic.GetInSessionMultiplier(request, null));
         }
 
+        [Fact]
+        public void AccountAndCashierMovementsGoToTheCallersWriters()
+        {
+            var calls = new List<string>();
+            var session = new CashierSessionInfoDto { CashierSessionId = 4 };
+            var request = new CreateAccountMovementsRequestDto
+            {
+                AccountId = 9,
+                CreateAccountMovementsWithoutSession = (dto, tx) => { calls.Add($"plain {dto.AccountId}"); return true; },
+                CreateAccountMovementsUpdateReason = (dto, reason, tx) => { calls.Add($"reason {reason}"); return true; },
+                CreateAccountMovementsSessionInfo = (dto, info, tx) => { calls.Add($"session {info.CashierSessionId}"); return true; },
+                CreateAccountMovementsTerminal = (dto, reason, terminal, name, tx) => { calls.Add($"terminal {reason} {terminal} {name}"); return false; },
+            };
+
+            Assert.True(Logic.CreateAccountMovements(request, null));
+            Assert.True(Logic.CreateAccountMovements(request, 3, null));
+            Assert.True(Logic.CreateAccountMovements(request, session, null));
+            Assert.False(Logic.CreateAccountMovements(request, 3, 12, "T12", null));
+            Assert.True(Logic.CreateCashierMovements(new CreateCashierMovementsRequestDto
+            {
+                CreateCashierMovements = (dto, info, tx) => { calls.Add($"cashier {dto.Amount} {info.CashierSessionId}"); return true; },
+                Amount = 5m,
+            }, session, null));
+            Assert.Equal(new[] { "plain 9", "reason 3", "session 4", "terminal 3 12 T12", "cashier 5 4" }, calls);
+
+            request.CreateAccountMovementsWithoutSession = (dto, tx) => throw new System.InvalidOperationException("writer failed");
+            Assert.False(Logic.CreateAccountMovements(request, null));
+            Assert.Contains(_logger.Lines, line => line.Contains("writer failed"));
+        }
+
         private static CreateMovementsRequestDto MovementsRequest(List<object> written, bool accountWriterFails = false)
         {
             long nextOperation = 100;
