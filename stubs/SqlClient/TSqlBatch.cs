@@ -475,17 +475,8 @@ namespace System.Data.SqlClient
         {
             switch (unit.Text.ToUpperInvariant())
             {
-                case "MI":
-                case "N":
-                case "MINUTE": return "minute";
-                case "HH":
-                case "HOUR": return "hour";
-                case "DD":
-                case "D":
+                case "MI": return "minute";
                 case "DAY": return "day";
-                case "SS":
-                case "S":
-                case "SECOND": return "second";
                 default: throw new NotSupportedException("Date part " + unit.Text + " is not supported.");
             }
         }
@@ -498,10 +489,7 @@ namespace System.Data.SqlClient
                 case "BIT": return Token.Word("boolean");
                 case "MONEY": return Token.Word("numeric(19,4)");
                 case "DATETIME": return Token.Word("timestamp(3)");
-                case "INT": return Token.Word("integer");
-                case "NVARCHAR":
-                case "VARCHAR":
-                    return Token.Word(length == "" || length.ToUpperInvariant() == "(MAX)" ? "text" : "varchar" + length);
+                case "NVARCHAR": return Token.Word(length == "" || length.ToUpperInvariant() == "(MAX)" ? "text" : "varchar" + length);
                 default: return Token.Word(type[0].Text + length);
             }
         }
