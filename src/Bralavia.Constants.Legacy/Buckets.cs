@@ -80,7 +80,7 @@ namespace Bralavia.Constants.Legacy.Buckets
     /// Devices a bucket is shown on, one 32-bit flag each.
     /// </summary>
     [System.Flags]
-    public enum BucketVisibility
+    public enum BucketVisibility : uint
     {
     }
 }

@@ -341,7 +341,7 @@ namespace System.Data.SqlClient
                 output.Add(Token.Word("LIMIT"));
                 output.AddRange(limit);
             }
-            return Rewrite(output);
+            return output;
         }
 
         private static int AppendThrough(List<Token> tokens, int open, List<Token> output)
@@ -397,8 +397,8 @@ namespace System.Data.SqlClient
         }
 
         /// <summary>
-        /// SQL Server's functions, string concatenation and dbo. names; a number compared with a
-        /// column is sent as an untyped literal, so that it also compares with a boolean (bit).
+        /// SQL Server's functions, string concatenation, NULL order and dbo. names; a number compared
+        /// with a column is sent as an untyped literal, so that it also compares with a boolean (bit).
         /// </summary>
         private static List<Token> Rewrite(List<Token> tokens)
         {
@@ -416,6 +416,20 @@ namespace System.Data.SqlClient
                     var close = MatchParen(tokens, i + 1);
                     output.AddRange(RewriteFunction(token.Text.ToUpperInvariant(), tokens.GetRange(i + 2, close - i - 2)));
                     i = close;
+                }
+                else if (token.Is("ORDER") && next != null && next.Is("BY"))
+                {
+                    // SQL Server sorts NULL as the lowest value: first ascending, last descending.
+                    var end = IndexAtDepthZero(tokens, i + 2, t => t.IsSymbol(")") || t.Is("LIMIT"));
+                    var items = Split(tokens, i + 2, end, t => t.IsSymbol(","));
+                    output.AddRange(Words("ORDER BY"));
+                    foreach (var item in items)
+                    {
+                        output.AddRange(Rewrite(item).Concat(Words(item.Last().Is("DESC") ? "NULLS LAST" : "NULLS FIRST")));
+                        output.Add(Token.Symbol(","));
+                    }
+                    output.RemoveAt(output.Count - 1);
+                    i = end - 1;
                 }
                 else if (token.IsSymbol("+") && (next?.Kind == TokenKind.String || output.LastOrDefault()?.Kind == TokenKind.String))
                 {

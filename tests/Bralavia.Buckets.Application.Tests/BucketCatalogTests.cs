@@ -82,7 +82,9 @@ namespace Bralavia.Buckets.Application.Tests
             all.OnlyEnabledBuckets = true;
             Assert.Equal(new[] { 8L, 1L }, Logic.GetBucketsId(all, Transaction).DataOut);
             Assert.Equal(new[] { 1L }, Logic.GetBucketsId(new GetBucketsIdRequestDto { OnlyEnabledBuckets = true }, Transaction).DataOut);
-            Assert.Equal(new[] { 3L, 1L }, Logic.GetBucketsId(new GetBucketsIdRequestDto(), Transaction).DataOut);
+            Bucket(5, enabled: false);
+            Scalar("UPDATE BUCKETS SET BU_ORDER_ON_REPORTS = NULL WHERE BU_BUCKET_ID = 5");
+            Assert.Equal(new[] { 5L, 3L, 1L }, Logic.GetBucketsId(new GetBucketsIdRequestDto(), Transaction).DataOut);
             Assert.False(Logic.GetBucketsId(null, Transaction).Success);
             Assert.True(Logic.HasBucketsEnabled(Transaction));
         }

@@ -68,6 +68,7 @@ namespace Bralavia.Buckets.Application.Tests
         {
             Assert.True(Logic.ReadDeviceVisibility(0b1010, (BucketVisibility)0b1000));
             Assert.False(Logic.ReadDeviceVisibility(0b1010, (BucketVisibility)0b0110));
+            Assert.True(Logic.ReadDeviceVisibility(0xFFFFFFF8, (BucketVisibility)0x80000000));
 
             Assert.Equal(0xFFFFFFF9UL, Logic.SetDeviceVisibility(0, (BucketVisibility)1, true));
             Assert.Equal(0b0101UL, Logic.SetDeviceVisibility(0b0101, (BucketVisibility)2, false));
