@@ -109,7 +109,7 @@ namespace Bralavia.Buckets.Application.Tests
 
             Assert.True(Update(1, BucketId.RankingLevelPointsGenerated, BucketOperation.Add, 20m).Status);
             Assert.Equal(150m, BalanceOf(1, 2));
-            Assert.Equal((20m, 0m), (DayRow(1, 2).Item2, DayRow(1, 2).Item3));
+            Assert.Equal((150m, 20m, 0m), DayRow(1, 2));
 
             // The loyalty entry books additions to the total on the discretional part.
             var loyalty = Logic.UpdateCustomerBucketLoyalty(new UpdateCustomerBucketRequestDto
@@ -126,6 +126,10 @@ namespace Bralavia.Buckets.Application.Tests
                 UpdateCustomerBucketAmount = true, ForceNotUpdateLevelPoints = true,
             }, Transaction);
             Assert.Equal(155m, BalanceOf(1, 2));
+
+            // The total's day row, once there, takes the total's new balance too.
+            Update(1, BucketId.RankingLevelPointsGenerated, BucketOperation.Sub, 10m);
+            Assert.Equal((140m, 20m, 10m), DayRow(1, 2));
         }
 
         [Fact]

@@ -20,6 +20,10 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
         private readonly IExtendedLogger _logger;
         private readonly IDataSetConverter _dataSetConverter;
 
+        // The level-points total's balance as the batch leaves it; the total's gaming-day row
+        // stores it, as a part's day row stores the part's balance.
+        private const string LevelPointsValueSql = "ISNULL((SELECT CBU_VALUE FROM CUSTOMER_BUCKET WHERE CBU_CUSTOMER_ID = @pAccountId AND CBU_BUCKET_ID = @pLevelPoints), 0)";
+
         public BucketsDao(IExtendedLogger logger, IDataSetConverter dataSetConverter)
         {
             _logger = logger;
@@ -1070,7 +1074,7 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
             sb.AppendLine(" BEGIN                                                                 ");
             // An existing day row accumulates the totals and takes the newest closing balance.
             sb.AppendLine("     UPDATE CUSTOMER_BUCKET_BY_GAMING_DAY                              ");
-            sb.AppendLine("     SET CBUD_VALUE = @pCustomerBucketNewValue                         ");
+            sb.AppendLine("     SET CBUD_VALUE = " + (updateLevelPoints ? LevelPointsValueSql : "@pCustomerBucketNewValue"));
             sb.AppendLine("       , CBUD_VALUE_ADDED = ISNULL(CBUD_VALUE_ADDED, 0) + @AddValue    ");
             sb.AppendLine("       , CBUD_VALUE_SUBSTRACTED = ISNULL(CBUD_VALUE_SUBSTRACTED, 0) + @SubValue ");
             sb.AppendLine("      WHERE CBUD_CUSTOMER_ID = @pAccountId                             ");
@@ -1137,12 +1141,13 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
             if (updateLevelPoints)
             {
                 sb.AppendLine("         , @pLevelPoints                                             ");
+                sb.AppendLine("         , " + LevelPointsValueSql);
             }
             else
             {
                 sb.AppendLine("         , @pBucketID                                                ");
+                sb.AppendLine("         , @pCustomerBucketNewValue                                    ");
             }
-            sb.AppendLine("         , @pCustomerBucketNewValue                                    ");
             sb.AppendLine("         , @AddValue                                                   ");
             sb.AppendLine("         , @SubValue                                                   ");
             sb.AppendLine("     );                                                                ");
