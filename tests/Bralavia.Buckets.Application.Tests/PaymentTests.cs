@@ -74,6 +74,11 @@ namespace Bralavia.Buckets.Application.Tests
             Assert.False(Logic.InsertPromotionToAccount(noSession, Transaction));
             Assert.Empty(_written);
             Assert.Equal(2m, BalanceOf(1, 3));
+
+            // A credit balance other than the one the caller read fails the promotion.
+            var stale = Promotion(BucketId.CreditNr, 50m);
+            stale.BucketCreditInitialValue = 5m;
+            Assert.False(Logic.InsertPromotionToAccount(stale, Transaction));
         }
 
         [Fact]

@@ -871,9 +871,9 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     return false;
                 }
 
-                // The bucket is set to BucketCredit only after the promotion is added; its result
-                // is not checked, so a failed bucket update still returns true.
-                UpdateCustomerBucketLoyalty(new UpdateCustomerBucketRequestDto()
+                // The bucket is set to BucketCredit only after the promotion is added; a failed
+                // bucket update returns false.
+                var updateBucket = UpdateCustomerBucketLoyalty(new UpdateCustomerBucketRequestDto()
                 {
                     AccountId = request.AccountInfo.AccountId,
                     BucketId = request.BucketId,
@@ -885,6 +885,12 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     GamingDay = request.GamingDay,
                     ParamBuckets = request.ParamBuckets
                 }, transaction);
+
+                if (!updateBucket.Status)
+                {
+                    _logger.Trace($"Leave BucketsBusinessLogic.{nameof(InsertPromotionToAccount)}(). Return: 'false'");
+                    return false;
+                }
 
                 _logger.Trace($"Leave BucketsBusinessLogic.{nameof(InsertPromotionToAccount)}(). Return: 'true'");
 
