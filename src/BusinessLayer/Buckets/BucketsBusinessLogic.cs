@@ -2347,8 +2347,8 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
         /// <summary>
         /// Pays with points in four steps: deduct the points bucket, insert the operation, print
-        /// the voucher, write the movements. Errors go into ErrorMessages rather than stopping
-        /// later steps; only exceptions are rethrown.
+        /// the voucher, write the movements. Errors go into ErrorMessages; a failed deduction or
+        /// operation stops the later steps, and only exceptions are rethrown.
         /// </summary>
         public PaymentOperationResponseDto CreatePaymentWithPoints(CreatePaymentWithPointsRequestDto request, IDbTransaction transaction)
         {
@@ -2387,11 +2387,13 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                         UpdateCustomerBucketByGamingDay = false,
                     }, transaction);
 
-                    // A failed points deduction is recorded as an error but the operation, voucher
-                    // and movements are still created.
+                    // A failed points deduction is recorded as an error and, as in the cancellation,
+                    // stops the payment before the operation, voucher and movements.
                     if (!response.Status)
                     {
                         responseDto.ErrorMessages.Add(ErrorMessageCode.ErrorAmountUpdate, $"Error on amount update");
+                        _logger.Trace($"Leave BucketsPaymentBusinessLogic.{nameof(CreatePaymentWithPoints)}(). Return: '{responseDto}'.");
+                        return responseDto;
                     }
 
                     // Second Operation
