@@ -58,6 +58,10 @@ namespace Bralavia.Buckets.Application.Tests
             var points = Logic.ComputeWonBuckets(Session(), BucketId.Points, Transaction);
             Assert.Equal((true, 0.50m), (points.DataOut.BucketHaveToBeAwarded, points.DataOut.WonBucket));
             Assert.Equal("bucketId not found", Logic.ComputeWonBuckets(Session(), BucketId.CreditRe, Transaction).Message);
+
+            // A payout that cannot be read fails the session rather than earning as at payout 0.
+            Scalar("INSERT INTO GENERAL_PARAMS (GP_GROUP_KEY, GP_SUBJECT_KEY, GP_KEY_VALUE) VALUES ('PlayerTracking', 'TerminalDefaultPayout', 'none')");
+            Assert.StartsWith("Calling GetTheoreticalPayout", Logic.ComputeWonBuckets(Session(), Transaction).Message);
         }
 
         [Fact]

@@ -1768,9 +1768,13 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 _logger.Trace("Enter BucketsBusinessLogic.ComputeWonBuckets(request: " + request.ToString() + ")");
 
-                // Unlike the overload that also takes a bucket id, a failed payout read is not
-                // checked here, so its DataOut is passed on as the payout.
                 var responseTheoreticalPayout = GetTheoreticalPayout(request.TerminalInfo.TerminalId, transaction);
+
+                if (!responseTheoreticalPayout.Success)
+                {
+                    return _responseManager.ResultKO<WonBucketDictResponseDto>(string.Format("Calling GetTheoreticalPayout. PlaySessionId={0}, TerminalId={1}, AccountId={2} ",
+                    request.PlaySessionId, request.TerminalInfo.TerminalId, request.AccountId));
+                }
 
                 var responseWonBuckets = ComputeWonBuckets(request, responseTheoreticalPayout.DataOut, transaction);
 
