@@ -20,7 +20,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Mappers
         /// </summary>
         WonBucketDictResponseDto IBucketsMapper.Map(WonBucketDictBaseDto items)
         {
-            return new WonBucketDictResponseDto() { Dict = items.Dict };
+            return items == null ? null : new WonBucketDictResponseDto() { Dict = items.Dict };
         }
 
         /// <summary>

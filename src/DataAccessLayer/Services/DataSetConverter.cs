@@ -67,9 +67,9 @@ public class DataSetConverter : IDataSetConverter
 
         foreach (var propObj in typeof(T).GetProperties())
         {
-            // Matching is by property name against column name; properties without a column keep
-            // their default value.
-            if (table.Columns.Contains(propObj.Name))
+            // Matching is by property name against column name; properties without a column, or
+            // without a setter, keep their default value.
+            if (propObj.CanWrite && table.Columns.Contains(propObj.Name))
             {
                 listProperties.Add(new Tuple<DataColumn, PropertyInfo>(table.Columns[propObj.Name], propObj));
             }

@@ -133,8 +133,8 @@ public static class ObjectBaseExtensions
         {
             foreach (object dObj in list)
             {
-                // Null items throw here, since ToString is called on each element.
-                stringBuilder.Append(dObj.ToString() + ", ");
+                // Null items are written as empty text.
+                stringBuilder.Append(dObj?.ToString() + ", ");
             }
 
             // Same trimming rule as the other overloads: only runs when an item follows the
