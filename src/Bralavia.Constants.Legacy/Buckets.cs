@@ -14,8 +14,6 @@ namespace Bralavia.Constants.Legacy.Buckets
         Comp3 = 7,
         RankingLevelPointsGenerated = 8,
         RankingLevelPointsDiscretional = 9,
-        RankingLevelPoints_Generated = RankingLevelPointsGenerated,
-        RankingLevelPoints_Discretional = RankingLevelPointsDiscretional,
     }
 
     /// <summary>

@@ -114,8 +114,8 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
             using (var command = new SqlCommand(strSql.ToString(), (SqlConnection)transaction.Connection, (SqlTransaction)transaction))
             {
                 command.Parameters.Add("@pProfileId", SqlDbType.BigInt).Value = profileId;
-                command.Parameters.Add("@pRankingLevelPointsGenerated", SqlDbType.BigInt).Value = (long)BucketId.RankingLevelPoints_Generated;
-                command.Parameters.Add("@pRankingLevelPointsDiscretional", SqlDbType.BigInt).Value = (long)BucketId.RankingLevelPoints_Discretional;
+                command.Parameters.Add("@pRankingLevelPointsGenerated", SqlDbType.BigInt).Value = (long)BucketId.RankingLevelPointsGenerated;
+                command.Parameters.Add("@pRankingLevelPointsDiscretional", SqlDbType.BigInt).Value = (long)BucketId.RankingLevelPointsDiscretional;
                 SqlDataAdapter _sql_da = new SqlDataAdapter();
 
                 _sql_da.SelectCommand = command;
@@ -689,8 +689,8 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
 
             // The total level-points bucket is recalculated only when one of its two parts
             // (generated or discretional) changes, unless the caller suppresses it.
-            bool updateLevelPoints = ((request.BucketId == BucketId.RankingLevelPoints_Discretional ||
-                                      request.BucketId == BucketId.RankingLevelPoints_Generated ) &&
+            bool updateLevelPoints = ((request.BucketId == BucketId.RankingLevelPointsDiscretional ||
+                                      request.BucketId == BucketId.RankingLevelPointsGenerated ) &&
                                       !request.ForceNotUpdateLevelPoints);
 
             StringBuilder sb = GetUpdateCustomerBucketSql(request.Operation, request.UpdateCustomerBucketAmount,
@@ -727,8 +727,8 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
                 // The three level-points ids are always passed, even when the level-points blocks
                 // are left out. Unused parameters in a batch are harmless.
                 cmd.Parameters.Add("@pLevelPoints", SqlDbType.Int).Value = BucketId.RankingLevelPoints;
-                cmd.Parameters.Add("@pLevelPoints_Generated", SqlDbType.Int).Value = BucketId.RankingLevelPoints_Generated;
-                cmd.Parameters.Add("@pLevelPoints_Discretional", SqlDbType.Int).Value = BucketId.RankingLevelPoints_Discretional;
+                cmd.Parameters.Add("@pLevelPoints_Generated", SqlDbType.Int).Value = BucketId.RankingLevelPointsGenerated;
+                cmd.Parameters.Add("@pLevelPoints_Discretional", SqlDbType.Int).Value = BucketId.RankingLevelPointsDiscretional;
 
                 // The batch always sets these three outputs. A DBNull check still guards each
                 // read.
@@ -1395,8 +1395,8 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
             strSql.AppendLine("        AND  BU_ENABLED = 1                                                                    ");
             strSql.AppendLine("        AND  ISNULL(BU_CALCULATION_TYPE, 1) = @pCalculationType                                ");
             // These ids are written into the SQL text from enum constants, not from input.
-            strSql.AppendLine(string.Format("        AND  NOT ( BU_BUCKET_ID = {0}                ", (int)BucketId.RankingLevelPoints_Generated));
-            strSql.AppendLine(string.Format("        OR BU_BUCKET_ID = {0}                     ", (int)BucketId.RankingLevelPoints_Discretional));
+            strSql.AppendLine(string.Format("        AND  NOT ( BU_BUCKET_ID = {0}                ", (int)BucketId.RankingLevelPointsGenerated));
+            strSql.AppendLine(string.Format("        OR BU_BUCKET_ID = {0}                     ", (int)BucketId.RankingLevelPointsDiscretional));
             strSql.AppendLine("        ) ");
             strSql.AppendLine(" UNION                                                                                         ");
             strSql.AppendLine(" SELECT   BU_BUCKET_ID AS BucketId                                                             ");
@@ -1409,8 +1409,8 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
             strSql.AppendLine("             AND  BUCKETS.[BU_LEVEL_FLAGS] = 0 /* NO VA POR NIVELES*/                          ");
             strSql.AppendLine(" WHERE  BU_ENABLED = 1                                                                         ");
             strSql.AppendLine(" AND  ISNULL(BU_CALCULATION_TYPE, 1) = @pCalculationType                                       ");
-            strSql.AppendLine(string.Format(" AND  NOT ( BU_BUCKET_ID = {0}                       ", (int)BucketId.RankingLevelPoints_Generated));
-            strSql.AppendLine(string.Format(" OR BU_BUCKET_ID = {0}                            ", (int)BucketId.RankingLevelPoints_Discretional));
+            strSql.AppendLine(string.Format(" AND  NOT ( BU_BUCKET_ID = {0}                       ", (int)BucketId.RankingLevelPointsGenerated));
+            strSql.AppendLine(string.Format(" OR BU_BUCKET_ID = {0}                            ", (int)BucketId.RankingLevelPointsDiscretional));
             strSql.AppendLine(" ) ");
 
             using (var sql_command = new SqlCommand(strSql.ToString(), (SqlConnection)transaction.Connection, (SqlTransaction)transaction))
