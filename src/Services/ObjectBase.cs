@@ -19,7 +19,7 @@ public abstract class ObjectBase<T> : IObjectBase
     /// <summary>
     /// 2 is for the last comma + space that should be removed
     /// </summary>
-    private const int NUMBER_TWO = 2;
+    private const int SEPARATOR_LENGTH = 2;
 
     /// <summary>
     /// Override ToString
@@ -81,7 +81,7 @@ public abstract class ObjectBase<T> : IObjectBase
         {
             // Drops the trailing ", " left by the last property, e.g. "{Id : '5', " becomes "{Id :
             // '5'".
-            stringBuilder.Remove(stringBuilder.Length - NUMBER_TWO, NUMBER_TWO);
+            stringBuilder.Remove(stringBuilder.Length - SEPARATOR_LENGTH, SEPARATOR_LENGTH);
         }
 
         stringBuilder.Append("}");

@@ -960,9 +960,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 _logger.Trace("Enter BucketsBusinessLogic.UpdateBucketByProfile(request: " + request.ToString() + ")");
 
-                var request2 = _bucketsMapper.Map(request);
-
-                _bucketsDao.UpdateBucketByProfile(request2, transaction);
+                _bucketsDao.UpdateBucketByProfile(_bucketsMapper.Map(request), transaction);
 
                 _logger.Trace("Leave BucketsBusinessLogic.UpdateBucketByProfile(). Return: 'true'");
                 return true;
@@ -1265,9 +1263,9 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
             // 100. Example: 1207 / 100 = 12, 12 * 100 = 1200, 1207 - 1200 = 7. Movement codes are
             // built as a base plus the bucket id, so the bucket id must stay below 100 for this to
             // recover it.
-            var aux = movement / 100;
-            aux *= 100;
-            return movement - aux;
+            var hundreds = movement / 100;
+            hundreds *= 100;
+            return movement - hundreds;
         }
 
         private BucketId GetBucketId(MovementType movementType)
@@ -1310,9 +1308,9 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 // The list is cast to List, so a caller passing another IList implementation gets
                 // an InvalidCastException; the first match wins and no match gives an empty name.
-                List<BucketDataResponseDto> aux = ((List<BucketDataResponseDto>)data).FindAll(_element => _element.Id == bucketId);
+                List<BucketDataResponseDto> matches = ((List<BucketDataResponseDto>)data).FindAll(element => element.Id == bucketId);
 
-                string name = (aux.Count > 0) ? aux[0].Name : string.Empty;
+                string name = (matches.Count > 0) ? matches[0].Name : string.Empty;
 
                 _logger.Trace("Leave BucketsBusinessLogic.GetBucketName(). Return: '" + name + "'");
                 return name;
@@ -1461,8 +1459,8 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                 {
                     // Currency values are truncated, not rounded, to two decimals: 12.349 becomes
                     // 12.34.
-                    var aux = Math.Truncate(value * 100) / 100;
-                    var currency = (Currency)aux;
+                    var truncated = Math.Truncate(value * 100) / 100;
+                    var currency = (Currency)truncated;
                     result = currency.ToString();
                 }
 
@@ -1808,22 +1806,22 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                 // won in those modes.
                 if (request.ElpMode != ElpModes.NoElp)
                 {
-                    var response1 = _responseManager.ResultOK(new WonBucketDictResponseDto());
+                    var emptyResult = _responseManager.ResultOK(new WonBucketDictResponseDto());
 
-                    _logger.Trace($"Leave BucketsBusinessLogic.ComputeWonBuckets(). Return: '{response1.DataOut.ToJson()}'");
-                    return response1;
+                    _logger.Trace($"Leave BucketsBusinessLogic.ComputeWonBuckets(). Return: '{emptyResult.DataOut.ToJson()}'");
+                    return emptyResult;
                 }
 
                 var responseBuckets = GetBucketsDataTableByAccount(request.AccountId, transaction);
 
                 if (!responseBuckets.Success)
                 {
-                    var result2 = _responseManager.ResultKO<WonBucketDictResponseDto>(
+                    var resultKo = _responseManager.ResultKO<WonBucketDictResponseDto>(
                         String.Format("Calling GetBucketsDataTableByAccount. PlaySessionId={0}, TerminalId={1}, AccountId={2} ",
                         request.PlaySessionId, request.TerminalInfo.TerminalId, request.AccountId));
 
-                    _logger.Trace($"Leave BucketsBusinessLogic.ComputeWonBuckets(). Return: '{result2}'");
-                    return result2;
+                    _logger.Trace($"Leave BucketsBusinessLogic.ComputeWonBuckets(). Return: '{resultKo}'");
+                    return resultKo;
                 }
 
                 var wonBucketDictRequest = _bucketsMapper.Map(request);
@@ -2152,9 +2150,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 _logger.Trace("Enter BucketsUpdateBusinessLogic.UpdateCustomerBucket(request : " + request.ToString() + ")");
 
-                var request2 = _bucketsMapper.Map(request);
-
-                var response = _bucketsDao.UpdateCustomerBucket(request2, transaction);
+                var response = _bucketsDao.UpdateCustomerBucket(_bucketsMapper.Map(request), transaction);
                 var responseDto =  _bucketsMapper.Map(response); 
               
                 _logger.Trace("Leave BucketsUpdateBusinessLogic.UpdateCustomerBucket(). Return: '" + responseDto.ToString() + "'.");
@@ -2248,9 +2244,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 _logger.Trace("Enter BucketsBusinessLogic.GetBucketMultiplier(request: " + request.ToString() + ")");
 
-                var request2 = _bucketsMapper.Map(request);
-
-                var response = _bucketsDao.GetBucketMultiplier(request2, transaction);
+                var response = _bucketsDao.GetBucketMultiplier(_bucketsMapper.Map(request), transaction);
 
                 _logger.Trace("Leave BucketsBusinessLogic.GetBucketMultiplier(). Return: '" + response.ToString() + "'.");
                 return response;
@@ -2335,9 +2329,9 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 _logger.Trace("Enter BucketsBusinessLogic.BatchUpdateBuckets(request: " + request.ToString() + ")");
 
-                var result2 = _bucketsDao.BatchUpdateBuckets(_bucketsMapper.Map(request), transaction);
+                var response = _bucketsDao.BatchUpdateBuckets(_bucketsMapper.Map(request), transaction);
 
-                var result = _bucketsMapper.Map(result2);
+                var result = _bucketsMapper.Map(response);
 
                 _logger.Trace("Leave BucketsBusinessLogic.BatchUpdateBuckets(). Return: 'true'.");
                 return _responseManager.ResultOK(result);

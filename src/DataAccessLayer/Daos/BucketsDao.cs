@@ -50,10 +50,10 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
                 SqlDataAdapter _sql_da = new SqlDataAdapter();
                 _sql_da.SelectCommand = _sql_cmd;
 
-                DataSet _customers = new DataSet();
-                _sql_da.Fill(_customers);
+                DataSet _buckets = new DataSet();
+                _sql_da.Fill(_buckets);
 
-                var result = _dataSetConverter.Convert<BucketDataResponse>(_customers.Tables[0]);                
+                var result = _dataSetConverter.Convert<BucketDataResponse>(_buckets.Tables[0]);                
 
                 _logger.Trace("Leave BucketsDao.GetBucketDataList(). Return: '" + result.ToJson() + "'");
                 return result;
@@ -120,10 +120,10 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
 
                 _sql_da.SelectCommand = command;
 
-                DataSet _customers = new DataSet();
-                _sql_da.Fill(_customers);
+                DataSet _buckets = new DataSet();
+                _sql_da.Fill(_buckets);
 
-                var result = _dataSetConverter.Convert<BucketProfileResponse>(_customers.Tables[0]);
+                var result = _dataSetConverter.Convert<BucketProfileResponse>(_buckets.Tables[0]);
                 _logger.Trace("Leave BucketsDao.GetBucketsByProfile(). Return: '" + result.ToJson() + "'");
                 return result;
             }
@@ -732,30 +732,30 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
 
                 // The batch always sets these three outputs. A DBNull check still guards each
                 // read.
-                SqlParameter oParam1 = cmd.Parameters.Add("@pRowsAffected", SqlDbType.BigInt);
-                oParam1.Direction = ParameterDirection.Output;
+                SqlParameter rowsAffectedParam = cmd.Parameters.Add("@pRowsAffected", SqlDbType.BigInt);
+                rowsAffectedParam.Direction = ParameterDirection.Output;
 
-                SqlParameter oParam2 = cmd.Parameters.Add("@pCustomerBucketOldValue", SqlDbType.Money);
-                oParam2.Direction = ParameterDirection.Output;
+                SqlParameter oldValueParam = cmd.Parameters.Add("@pCustomerBucketOldValue", SqlDbType.Money);
+                oldValueParam.Direction = ParameterDirection.Output;
 
-                SqlParameter oParam3 = cmd.Parameters.Add("@pCustomerBucketNewValue", SqlDbType.Money);
-                oParam3.Direction = ParameterDirection.Output;
+                SqlParameter newValueParam = cmd.Parameters.Add("@pCustomerBucketNewValue", SqlDbType.Money);
+                newValueParam.Direction = ParameterDirection.Output;
 
                 cmd.ExecuteNonQuery();
 
-                if (oParam1.Value != DBNull.Value)
+                if (rowsAffectedParam.Value != DBNull.Value)
                 {
-                    rows_affected = (long)oParam1.Value;
+                    rows_affected = (long)rowsAffectedParam.Value;
                 }
 
-                if (oParam2.Value != DBNull.Value)
+                if (oldValueParam.Value != DBNull.Value)
                 {
-                    updateResult.OldValue = (decimal)oParam2.Value;
+                    updateResult.OldValue = (decimal)oldValueParam.Value;
                 }
 
-                if (oParam3.Value != DBNull.Value)
+                if (newValueParam.Value != DBNull.Value)
                 {
-                    updateResult.NewValue = (decimal)oParam3.Value;
+                    updateResult.NewValue = (decimal)newValueParam.Value;
                 }
 
                 // With an InitialValue, the balance read before the update must equal it.

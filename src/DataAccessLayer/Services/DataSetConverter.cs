@@ -84,7 +84,7 @@ public class DataSetConverter : IDataSetConverter
             }
             else
             {
-                var propObj = new T();
+                var item = new T();
 
                 foreach (var tuple in listProperties)
                 {
@@ -99,10 +99,10 @@ public class DataSetConverter : IDataSetConverter
 
                     // The column value is set as is, so its type must already match the property
                     // type or SetValue throws.
-                    tuple.Value2.SetValue(propObj, val, null);
+                    tuple.Value2.SetValue(item, val, null);
                 }
 
-                listResults.Add(propObj);
+                listResults.Add(item);
             }
         }
 

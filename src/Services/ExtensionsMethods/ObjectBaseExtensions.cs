@@ -15,7 +15,7 @@ public static class ObjectBaseExtensions
     /// <summary>
     /// 2 is for the last comma + space that should be removed
     /// </summary>
-    private const int NUMBER_TWO = 2;
+    private const int SEPARATOR_LENGTH = 2;
 
     /// <summary>
     /// List to json
@@ -31,11 +31,11 @@ public static class ObjectBaseExtensions
 
         if (data != null)
         {
-            foreach (var tData in data)
+            foreach (var item in data)
             {
                 // Items go through the reflection formatter, not their own ToString, so nested
                 // IObjectBase values are not expanded.
-                stringBuilder.Append(ToJson((T)Convert.ChangeType(tData, typeof(T))));
+                stringBuilder.Append(ToJson((T)Convert.ChangeType(item, typeof(T))));
                 stringBuilder.Append(", ");
             }
 
@@ -44,7 +44,7 @@ public static class ObjectBaseExtensions
             if (stringBuilder.Length > 1)
             {
                 // Removes the separator after the last item, e.g. "[1, 2, " becomes "[1, 2".
-                stringBuilder.Remove(stringBuilder.Length - NUMBER_TWO, NUMBER_TWO);
+                stringBuilder.Remove(stringBuilder.Length - SEPARATOR_LENGTH, SEPARATOR_LENGTH);
             }
         }
 
@@ -80,7 +80,7 @@ public static class ObjectBaseExtensions
         // Length above 1 means at least one property was appended; otherwise the result is "{}".
         if (stringBuilder.Length > 1)
         {
-            stringBuilder.Remove(stringBuilder.Length - NUMBER_TWO, NUMBER_TWO);
+            stringBuilder.Remove(stringBuilder.Length - SEPARATOR_LENGTH, SEPARATOR_LENGTH);
         }
 
         stringBuilder.Append("}");
@@ -109,7 +109,7 @@ public static class ObjectBaseExtensions
 
             if (stringBuilder.Length > 1)
             {
-                stringBuilder.Remove(stringBuilder.Length - NUMBER_TWO, NUMBER_TWO);
+                stringBuilder.Remove(stringBuilder.Length - SEPARATOR_LENGTH, SEPARATOR_LENGTH);
             }
         }
 
@@ -131,17 +131,17 @@ public static class ObjectBaseExtensions
 
         if (list != null)
         {
-            foreach (object dObj in list)
+            foreach (object item in list)
             {
                 // Null items are written as empty text.
-                stringBuilder.Append(dObj?.ToString() + ", ");
+                stringBuilder.Append(item?.ToString() + ", ");
             }
 
             // Same trimming rule as the other overloads: only runs when an item follows the
             // opening bracket.
             if (stringBuilder.Length > 1)
             {
-                stringBuilder.Remove(stringBuilder.Length - NUMBER_TWO, NUMBER_TWO);
+                stringBuilder.Remove(stringBuilder.Length - SEPARATOR_LENGTH, SEPARATOR_LENGTH);
             }
         }
 
