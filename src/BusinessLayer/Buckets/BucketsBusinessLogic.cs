@@ -555,7 +555,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     continue;
                 }
 
-                bucketId = (BucketId)((Int32)item.BucketId);
+                bucketId = (BucketId)item.BucketId;
                 accountId = item.CustomerId;
                 operationCode = OperationCode.BUCKETS_EXPIRED;
 
@@ -858,7 +858,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     InputParameters = inputParameters,
                     OperationId = operationId,
                     PromotionId = accountPromotion.Id,
-                    PromotionReward = (Currency)request.BucketCredit,
+                    PromotionReward = request.BucketCredit,
                     SpentUsed = 0,
                     BucketCredit = request.BucketCredit,
                     TerminalId = request.TerminalId,
@@ -1127,7 +1127,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
 
                 // The bucket id is cast straight to BucketType, so the name lookup relies on both
                 // enums sharing the same numbers.
-                result.BucketName = GetBucketNameByType((BucketType)((Int64)bucketId));
+                result.BucketName = GetBucketNameByType((BucketType)bucketId);
 
                 var responseOk = _responseManager.ResultOK(result);
 
@@ -1375,7 +1375,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     return resultKo;
                 }
 
-                var result = _responseManager.ResultOK(GetBucketNameByType((BucketType)((Int64)bucketId)));
+                var result = _responseManager.ResultOK(GetBucketNameByType((BucketType)bucketId));
                 _logger.Trace($"Leave BucketsBusinessLogic.GetBucketName(). Return: '{result}'");
                 return result;
             }
@@ -1869,7 +1869,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     // CalculateAmount, 0 leaves it out.
                     paramK = buckets.KFactor ? 1 : 0;
 
-                    var bucketId = (BucketId)((Int32)buckets.BucketId);
+                    var bucketId = (BucketId)buckets.BucketId;
 
                     var requestMultiplier = new GetBucketMultiplierRequestDto
                     {
@@ -1999,9 +1999,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                             return false;
                         }
 
-                        CoreFramework.Func<CreateMovementAccountDto, IDbTransaction, bool> function = request.CreateMovementAccount;
-
-                        if (!function(new CreateMovementAccountDto
+                        if (!request.CreateMovementAccount(new CreateMovementAccountDto
                         {
                             OperationId = responseOperation.DataOut,
                             AccountId = item.AccountId,
@@ -2083,8 +2081,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     {
                         continue;
                     }
-                    CoreFramework.Func<CreateMovementAccountDto, IDbTransaction, bool> function = request.CreateMovementAccount;
-                    if (!function(new CreateMovementAccountDto
+                    if (!request.CreateMovementAccount(new CreateMovementAccountDto
                         {
                             OperationId = operationId,
                             AccountId = item.AccountId,
@@ -2424,7 +2421,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                             BucketId = BucketId.Points,
                             AccountId = request.AccountId,
                             InitialBalance = request.CardData.CurrentPoints,
-                            SubAmount = (Currency)request.Amount,
+                            SubAmount = request.Amount,
                         });
                         request.CreateMovementsRequest.AccountMovementType = MovementType.PaymentTicketCash;
                         request.CreateMovementsRequest.OperationCode = OperationCode.BUCKETS_PAYMENT;
@@ -2484,7 +2481,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                     UpdateCustomerBucketByGamingDay = false,
                 }, transaction);
 
-                // Unlike payment, a failed credit back stops the cancellation before the
+                // As in payment, a failed credit back stops the cancellation before the
                 // operation, voucher and movements.
                 if (response.Status)
                 {
@@ -2518,7 +2515,7 @@ namespace Bralavia.Buckets.Application.BusinessLayer.Buckets
                             BucketId = BucketId.Points,
                             AccountId = request.AccountId,
                             InitialBalance = request.CardData.CurrentPoints,
-                            WonValue = (Currency)request.Amount,
+                            WonValue = request.Amount,
                         });
                         request.CreateMovementsRequest.AccountMovementType = MovementType.PaymentTicketCancellation;
                         request.CreateMovementsRequest.OperationCode = OperationCode.BUCKETS_PAYMENT_CANCELLATION;

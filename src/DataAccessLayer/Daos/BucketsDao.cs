@@ -1352,7 +1352,7 @@ namespace Bralavia.Buckets.Application.DataAccessLayer.Daos
                     {
                         // CBU_BUCKET_ID has to be a bigint column, because GetInt64 does not
                         // convert other types.
-                        result.Add((BucketId)(int)sql_reader.GetInt64(sql_reader.GetOrdinal("CBU_BUCKET_ID")),
+                        result.Add((BucketId)sql_reader.GetInt64(sql_reader.GetOrdinal("CBU_BUCKET_ID")),
                                         sql_reader.IsDBNull(sql_reader.GetOrdinal("CBU_VALUE")) ? 0 :
                                             (decimal)sql_reader["CBU_VALUE"]);
                     }
